@@ -1,0 +1,10 @@
+namespace CollageMaker.ViewModels
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class BubbleViewModel
+    {
+
+    }
+}
