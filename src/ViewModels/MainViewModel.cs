@@ -11,6 +11,7 @@ using CollageMaker.Elements;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using CleverSoftware.Framework.Services;
+using License = CleverSoftware.Framework.Services.License;
 using FBSoft.Phone.Framework.ImgLib;
 
 
