@@ -154,7 +154,7 @@ namespace System.Windows.Media.Imaging
                 canvas.Clear(SKColors.Transparent);
                 canvas.DrawBitmap(source, 0, 0);
             }
-            if (pixels.Length != source.Width * source.Height)
+            if (PixelWidth != source.Width || PixelHeight != source.Height)
                 Resize(source.Width, source.Height);
             Marshal.Copy(bitmap.GetPixels(), pixels, 0, pixels.Length);
         }

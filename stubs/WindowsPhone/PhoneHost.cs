@@ -42,6 +42,7 @@ namespace System.Windows
             Activator.CreateInstance(app.GetTypes().First(t => t.IsSubclassOf(typeof(Application))));
             Frame.NavigationService.Navigate(new Uri("/" + page, UriKind.Relative));
             Raise(PhoneApplicationService.Current, "Launching", new LaunchingEventArgs());
+            RunQueue();
         }
 
         /// <summary>Queues an answer from outside the app.</summary>
@@ -64,7 +65,6 @@ namespace System.Windows
                 {
                     var handler = (Delegate)field.GetValue(target);
                     Guard(() => handler?.DynamicInvoke(target, args));
-                    RunQueue();
                     return handler != null;
                 }
             }

@@ -264,9 +264,9 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        internal StreamResourceInfo(IO.Stream stream) { Stream = stream; }
+        internal StreamResourceInfo(Stream stream) { Stream = stream; }
 
-        public IO.Stream Stream { get; }
+        public Stream Stream { get; }
     }
 }
 
