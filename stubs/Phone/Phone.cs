@@ -70,16 +70,18 @@ public static class Phone
                 break;
             case "drag":
                 var dragged = Target(w, out next);
-                Gesture(dragged, "DragStarted", () => new DragStartedGestureEventArgs(), Centre(dragged));
-                Gesture(dragged, "DragDelta", () => new DragDeltaGestureEventArgs { HorizontalChange = Number(w[next]), VerticalChange = Number(w[next + 1]) }, Centre(dragged));
-                Gesture(dragged, "DragCompleted", () => new DragCompletedGestureEventArgs(), Centre(dragged));
+                var start = Centre(dragged);
+                Gesture(dragged, "DragStarted", () => new DragStartedGestureEventArgs(), start);
+                Gesture(dragged, "DragDelta", () => new DragDeltaGestureEventArgs { HorizontalChange = Number(w[next]), VerticalChange = Number(w[next + 1]) }, start);
+                Gesture(dragged, "DragCompleted", () => new DragCompletedGestureEventArgs(), start);
                 break;
             case "pinch":
                 var pinched = Target(w, out next);
                 var touches = new[] { new Point(Number(w[next]), Number(w[next + 1])), new Point(Number(w[next + 2]), Number(w[next + 3])) };
                 Gesture(pinched, "PinchStarted", () => new PinchStartedGestureEventArgs(), touches);
-                Gesture(pinched, "PinchDelta", () => new PinchGestureEventArgs { DistanceRatio = Number(w[next + 4]), TotalAngleDelta = Number(w[next + 5]) }, touches);
-                Gesture(pinched, "PinchCompleted", () => new PinchGestureEventArgs { DistanceRatio = Number(w[next + 4]), TotalAngleDelta = Number(w[next + 5]) }, touches);
+                Func<GestureEventArgs> pinch = () => new PinchGestureEventArgs { DistanceRatio = Number(w[next + 4]), TotalAngleDelta = Number(w[next + 5]) };
+                Gesture(pinched, "PinchDelta", pinch, touches);
+                Gesture(pinched, "PinchCompleted", pinch, touches);
                 break;
             case "type":
                 Page.Descendants().OfType<TextBox>().First().Text = rest;
