@@ -226,6 +226,7 @@ namespace CollageMaker.ViewModels
                 // Re-encodes at JPEG quality 100 into the existing BitmapImage, so Picture keeps
                 // its instance and bindings stay attached.
                 processImg.SaveJpeg(ms, processImg.PixelWidth, processImg.PixelHeight, 0, 100);
+                ms.Seek(0, SeekOrigin.Begin);
                 this.Picture.SetSource(ms);
 
             }
@@ -233,6 +234,7 @@ namespace CollageMaker.ViewModels
             {
                 MemoryStream ms = new MemoryStream();
                 this.picSource.SaveJpeg(ms, this.picSource.PixelWidth, this.picSource.PixelHeight, 0, 100);
+                ms.Seek(0, SeekOrigin.Begin);
                 this.Picture.SetSource(ms);
             }
         }

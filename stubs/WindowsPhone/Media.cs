@@ -159,10 +159,9 @@ namespace System.Windows.Media.Imaging
             Marshal.Copy(bitmap.GetPixels(), pixels, 0, pixels.Length);
         }
 
-        /// <summary>Decodes the whole stream from its start, whatever its position.</summary>
+        /// <summary>Decodes the stream from its current position, as the phone does.</summary>
         internal void Decode(Stream stream)
         {
-            stream.Position = 0;
             using var bitmap = SKBitmap.Decode(stream) ?? throw new NotSupportedException("The image could not be decoded.");
             FromSkia(bitmap);
         }
