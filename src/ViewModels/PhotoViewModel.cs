@@ -325,6 +325,8 @@ namespace CollageMaker.ViewModels
             }
 
             
+            // Reads past this element, so whatever follows it is read next.
+            reader.Skip();
 
         }
         public void WriteXml(XmlWriter writer)
