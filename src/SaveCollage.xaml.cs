@@ -35,7 +35,7 @@ namespace CollageMaker
         private bool saving;
         private void SaveToLib_Click(object sender, RoutedEventArgs e)
         {
-            // saving guards against double taps; it is cleared only once navigation back
+            // saving guards against double taps; it is cleared once navigation back
             // completes.
             if (saving)
                 return;
@@ -146,6 +146,11 @@ namespace CollageMaker
             {
                 _busyService.ShowBusy("Uploading to Facebook...");
                 PostToFB();
+            }
+            else
+            {
+                // Back from the login page without logging in: the buttons save again.
+                saving = false;
             }
         }
 

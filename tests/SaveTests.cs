@@ -62,7 +62,7 @@ namespace CollageMaker.Tests
         public void SharingLogsInFirstThenPostsTheRenderWithItsCaption()
         {
             AddPhoto();
-            Phone.Do("click Save", "type Trip", "click Facebook");
+            Phone.Do("click Save", "type Trip", "click Facebook", "click Log in");
             var posted = Path.Combine(PhoneHost.PicturesFolder, "Facebook", "Trip.jpg");
             Assert.Contains("page: FBLogin\npage: SaveCollage\nbusy: Uploading to Facebook...\nfacebook: posted " + posted
                 + "\nbusy: hidden\nmessage: Upload completed! -> OK\npage: MainPage\n", Output);
@@ -71,6 +71,15 @@ namespace CollageMaker.Tests
             Assert.EndsWith("page: SaveCollage\nstats: Saves " + App.INSTALL_ID + " image upload {\"fb_saves\":2,\"lib_saves\":0}\n"
                 + "busy: Uploading to Facebook...\nfacebook: posted " + Path.Combine(PhoneHost.PicturesFolder, "Facebook", "My Collage.jpg")
                 + "\nbusy: hidden\nmessage: Upload completed! -> OK\npage: MainPage\n", Output);
+        }
+
+        [Fact]
+        public void BackingOutOfTheLoginLeavesBothButtonsWorking()
+        {
+            AddPhoto();
+            Phone.Do("click Save", "click Facebook", "back", "click btnSave");
+            Assert.True(File.Exists(Path.Combine(PhoneHost.PicturesFolder, "My Collage.jpg")));
+            Assert.False(FacebookTools.FBLogin.IsLoggedIn);
         }
 
         [Fact]

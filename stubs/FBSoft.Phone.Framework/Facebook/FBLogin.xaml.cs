@@ -1,5 +1,5 @@
-// Stand-in for FBSoft.Phone.Framework's Facebook login page: sign-in is not rebuilt. When the page is shown, the
-// user counts as logged in with a new token, and the page goes back to the one that opened it.
+// Stand-in for FBSoft.Phone.Framework's Facebook login page: sign-in is not rebuilt. Its one button logs the user
+// in with a new token and goes back to the page that opened it; Back leaves without logging in.
 using System;
 using System.Windows;
 using Microsoft.Phone.Controls;
@@ -13,7 +13,7 @@ namespace FBSoft.Phone.Framework.Facebook
             InitializeComponent();
         }
 
-        private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
+        private void Login_Click(object sender, RoutedEventArgs e)
         {
             FacebookTools.FBLogin.AccessToken = Guid.NewGuid().ToString("N");
             FacebookTools.FBLogin.IsLoggedIn = true;
