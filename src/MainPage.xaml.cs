@@ -375,10 +375,12 @@ namespace CollageMaker
         private void gestures_Hold(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
             // Removes the menu at once, without the hide animation, before a new one may be shown;
-            // menuVisible is set again by ShowMenu.
+            // ShowMenu sets menuVisible and darkens the screen again.
             if (this.menuVisible)
             {
                 this.canvas.Children.Remove(this.roundMenu);
+                this.LightenScreen.Begin();
+                this.menuVisible = false;
             }
 
             this.mainViewModel.Unselect();
