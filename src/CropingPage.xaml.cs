@@ -202,6 +202,7 @@ namespace CollageMaker
         
         private void CancelClick(object sender, System.Windows.Input.ManipulationCompletedEventArgs e)
         {
+            IsHitTestVisible = false;
             AnimPageOut.Completed += new EventHandler(AnimPageOut_Completed);
             AnimPageOut.Begin();
         }
