@@ -60,6 +60,7 @@ namespace CollageMaker
 
         void NavigationService_Navigated(object sender, NavigationEventArgs e)
         {
+            NavigationService.Navigated -= new NavigatedEventHandler(NavigationService_Navigated);
             saving = false;
         }
         private void IncreaseImgCountAndUpload(string type)
