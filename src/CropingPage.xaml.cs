@@ -90,7 +90,6 @@ namespace CollageMaker
         private TranslateTransform draggedDot = null;
         private void gestures_DragStarted(object sender, DragStartedGestureEventArgs e)
         {
-            Type t = dot1.GetType();
             // A drag that starts on a dot moves only that dot; otherwise it moves the whole window
             // only if it starts strictly inside it.
             if (e.OriginalSource == dot1 || e.OriginalSource == dot2)
