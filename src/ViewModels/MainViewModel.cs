@@ -176,7 +176,7 @@ namespace CollageMaker.ViewModels
             PhotoViewModel viewModel = new PhotoViewModel(photoData, this);
             // New photos start 200 board units wide whatever their pixel width; a 1000 px photo
             // gets scale 0.2.
-            float scale = (float)(200f / viewModel.Picture.PixelWidth);
+            float scale = 200f / viewModel.Picture.PixelWidth;
             CompositeTransform composite = viewModel.Transform;
 
             composite.ScaleX = scale;
