@@ -215,8 +215,7 @@ namespace CollageMaker.ViewModels
                 newtfom.Rotation = tfom.Rotation;
                 newtfom.ScaleX = tfom.ScaleX * PICTURE_SCALE;
                 newtfom.ScaleY = tfom.ScaleY * PICTURE_SCALE;
-                var cfom = newtfom;
-                renderTarget.Render(img, cfom);
+                renderTarget.Render(img, newtfom);
 
             }
             renderTarget.Invalidate();
