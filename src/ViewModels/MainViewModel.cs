@@ -205,17 +205,17 @@ namespace CollageMaker.ViewModels
                     continue;
 
                 PhotoViewModel m = img.DataContext as PhotoViewModel;
-                CompositeTransform tfom = m.Transform;
-                var newtfom = new CompositeTransform();
-               newtfom.CenterX = m.picSource.PixelWidth / 2;
-                newtfom.CenterY = m.picSource.PixelHeight / 2;
+                CompositeTransform transform = m.Transform;
+                var renderTransform = new CompositeTransform();
+               renderTransform.CenterX = m.picSource.PixelWidth / 2;
+                renderTransform.CenterY = m.picSource.PixelHeight / 2;
                 //promote offset
-                newtfom.TranslateX = 0-m.picSource.PixelWidth / 2 + (tfom.TranslateX + m.picSource.PixelWidth / 2) * PICTURE_SCALE;
-                newtfom.TranslateY =  0-m.picSource.PixelHeight / 2 + (tfom.TranslateY + m.picSource.PixelHeight / 2) * PICTURE_SCALE;
-                newtfom.Rotation = tfom.Rotation;
-                newtfom.ScaleX = tfom.ScaleX * PICTURE_SCALE;
-                newtfom.ScaleY = tfom.ScaleY * PICTURE_SCALE;
-                renderTarget.Render(img, newtfom);
+                renderTransform.TranslateX = 0-m.picSource.PixelWidth / 2 + (transform.TranslateX + m.picSource.PixelWidth / 2) * PICTURE_SCALE;
+                renderTransform.TranslateY =  0-m.picSource.PixelHeight / 2 + (transform.TranslateY + m.picSource.PixelHeight / 2) * PICTURE_SCALE;
+                renderTransform.Rotation = transform.Rotation;
+                renderTransform.ScaleX = transform.ScaleX * PICTURE_SCALE;
+                renderTransform.ScaleY = transform.ScaleY * PICTURE_SCALE;
+                renderTarget.Render(img, renderTransform);
 
             }
             renderTarget.Invalidate();
