@@ -196,7 +196,7 @@ namespace CollageMaker.ViewModels
         {
             Board brd = (Application.Current as App).ImageBoard;
             // Renders the 800x480 board at PICTURE_SCALE (3), giving 2400x1440.
-            WriteableBitmap renderTarget = new WriteableBitmap(800*3, 480*3);
+            WriteableBitmap renderTarget = new WriteableBitmap((int)(Board.MAX_WIDTH * PICTURE_SCALE), (int)(Board.MAX_HEIGHT * PICTURE_SCALE));
             foreach (UIElement r in brd.Children)
             {
 
