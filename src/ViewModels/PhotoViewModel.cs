@@ -247,9 +247,7 @@ namespace CollageMaker.ViewModels
         {
             if (currentColorMode == ColorMode.NORMAL) return;
 
-            ColorMode targetMode = ColorMode.NORMAL;
-
-            targetMode = currentColorMode;
+            ColorMode targetMode = currentColorMode;
             currentColorMode = ColorMode.NORMAL;
 
             ToggleColorMode(targetMode);
