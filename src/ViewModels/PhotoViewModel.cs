@@ -270,19 +270,19 @@ namespace CollageMaker.ViewModels
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            String r = reader.GetAttribute("picfile");
+            String picFile = reader.GetAttribute("picfile");
 
             // get picture first
 
             using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (isoStore.FileExists(r))
+                if (isoStore.FileExists(picFile))
                 {
-                    using (IsolatedStorageFileStream st = isoStore.OpenFile(r, FileMode.Open))
+                    using (IsolatedStorageFileStream st = isoStore.OpenFile(picFile, FileMode.Open))
                     {
                         this.SetPictureFromStream(st);
                     }
-                    isoStore.DeleteFile(r);
+                    isoStore.DeleteFile(picFile);
                 }
                 else
                 {
@@ -310,14 +310,14 @@ namespace CollageMaker.ViewModels
 
             // two modes
             this.currentColorMode = ColorMode.NORMAL;
-            var aa = reader.GetAttribute("mode");
+            var mode = reader.GetAttribute("mode");
 
-            if (aa == "g")
+            if (mode == "g")
             {
                 this.ToggleColorMode(ColorMode.GRAYSCALE);
 
             }
-            else if (aa == "s")
+            else if (mode == "s")
             {
                 this.ToggleColorMode(ColorMode.SEPIA);
             }
