@@ -205,12 +205,12 @@ namespace CollageMaker
             }
         }
 
-        public UIElement FindChildren(Object nullable)
+        public UIElement FindChildren(Object dataContext)
         {
             foreach (UIElement el in this.Children)
             {
                 if (el is ComicImage)
-                    if (((ComicImage)el).DataContext == nullable)
+                    if (((ComicImage)el).DataContext == dataContext)
                         return el;
             }
             return null;
