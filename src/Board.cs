@@ -157,10 +157,10 @@ namespace CollageMaker
                 // Stops at the first match, so one removed item takes off only one ComicImage.
                 foreach (var v in e.OldItems)
                 {
-                    var newImg = (PhotoViewModel)v;
+                    var oldImg = (PhotoViewModel)v;
                     foreach (var el in this.Children)
                     {
-                        if (el is ComicImage && ((ComicImage)el).DataContext == newImg)
+                        if (el is ComicImage && ((ComicImage)el).DataContext == oldImg)
                         {
                             this.Children.Remove(el);
                             break;
